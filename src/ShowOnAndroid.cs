@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ShowOnAndroid : MonoBehaviour {
+	void Start () {
+	}
+	
+	void Update () {
+	}
+}
