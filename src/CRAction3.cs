@@ -67,12 +67,11 @@ public class CRAction3 : MonoBehaviour
         foreach (ParticleSystem particleSystem in this.particleSystemList)
         {
             particleSystem.Play(true);
-            // The sound is requested once per particle system, so three systems play the clip
-            // three times.
-            if (soundManager != null && this.ActionAudioClip != null)
-            {
-                soundManager.PlaySound(this.ActionAudioClip);
-            }
+        }
+
+        if (soundManager != null && this.ActionAudioClip != null)
+        {
+            soundManager.PlaySound(this.ActionAudioClip);
         }
     }
 }

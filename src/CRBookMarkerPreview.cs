@@ -97,24 +97,22 @@ public class CRBookMarkerPreview : MonoBehaviour
     {
         if (this.alphaInterpolationDelta != 0)
         {
+            this.alphaInterpolationTerm += (this.alphaInterpolationDelta * Time.deltaTime);
+            if (this.alphaInterpolationTerm > 1)
+            {
+                this.alphaInterpolationTerm = 1;
+                this.alphaInterpolationDelta = 0;
+            }
+            else if (this.alphaInterpolationTerm < 0)
+            {
+                this.alphaInterpolationTerm = 0;
+                this.alphaInterpolationDelta = 0;
+                // Fully faded out objects are deactivated, which also stops Update.
+                this.gameObject.SetActive(false);
+            }
+
             foreach (var material in this.materialList)
             {
-                // The term advances once per material each frame, so with three materials the fade
-                // runs three times faster than AnimationSpeed.
-                this.alphaInterpolationTerm += (this.alphaInterpolationDelta * Time.deltaTime);
-                if (this.alphaInterpolationTerm > 1)
-                {
-                    this.alphaInterpolationTerm = 1;
-                    this.alphaInterpolationDelta = 0;
-                }
-                else if (this.alphaInterpolationTerm < 0)
-                {
-                    this.alphaInterpolationTerm = 0;
-                    this.alphaInterpolationDelta = 0;
-                    // Fully faded out objects are deactivated, which also stops Update.
-                    this.gameObject.SetActive(false);
-                }
-
                 var color = material.GetColor("_Color");
                 color.a = Mathf.Lerp(0, this.defaultAlphaValueList[this.materialList.IndexOf(material)],
                                      this.alphaInterpolationTerm);

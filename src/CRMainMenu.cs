@@ -69,7 +69,7 @@ public class CRMainMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// On success the button is rewired to close the menu but left non-interactable; on failure it
+    /// On success the button is rewired to close the menu and left interactable; on failure it
     /// reopens for a retry.
     /// </summary>
     public void OnRestorePurchasesFinished(bool status) 
@@ -82,7 +82,7 @@ public class CRMainMenu : MonoBehaviour
             restoreTranscationButton.onClick.AddListener(() => {
 				Hide();
             });
-            restoreTranscationButton.interactable = false;
+            restoreTranscationButton.interactable = true;
         }
         else {
             restoreTranscationText.text = "Try again?";
@@ -405,12 +405,12 @@ public class CRMainMenu : MonoBehaviour
         {
             return isVisible;
         }
-        // Any assigned value turns all menu renderers on; false does not hide them.
+        // Turns the objects of all menu renderers on or off with the value.
         set
         {
             isVisible = value;
             rendererList.ForEach((x) => {
-                x.gameObject.SetActive(true);
+                x.gameObject.SetActive(value);
             });
         }
     }

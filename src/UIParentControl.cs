@@ -56,6 +56,7 @@ public class UIParentControl : MonoBehaviour
 
     public void Show(System.Action correctAnswerAction)
     {
+        Instance = gameObject;
         answerAction = correctAnswerAction;
         AnswerText.text = (0).ToString();
 

@@ -1,0 +1,165 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Vertical scroll component.
+/// </summary>
+public class CRVerticalScroll : MonoBehaviour
+{
+	public Camera RenderCamera;
+	/// <summary>
+	/// Once the pointer strays farther than this many pixels from the thumb, the drag is released.
+	/// </summary>
+	public int KeepTouchPixelDistance = 100;
+	
+	public Action OnBeginScroll;
+	public Action OnEndScroll;
+	public Action<float> OnScroll;
+
+	private GameObject trackObject;
+	private CRButton thumbObject;
+
+	/// <summary>
+	/// Is component active.
+	/// </summary>
+	private bool isEnabled = false;
+	/// <summary>
+	/// True while the thumb is being dragged.
+	/// </summary>
+	private bool isKeep = false;
+
+	private float topThumbRestriction;
+	private float bottomThumbRestriction;
+
+
+	/// <summary>
+	/// Unity method.
+	/// </summary>
+	private void Awake()
+	{
+		foreach (Transform child in transform)
+		{
+			if (child.name.Contains("Track"))
+			{
+				trackObject = child.gameObject;
+			}
+			else if (child.name.Contains("Thumb"))
+			{
+				thumbObject = child.GetComponent<CRButton>();
+			}
+		}
+
+		if (RenderCamera == null)
+		{
+			RenderCamera = Camera.main;
+		}
+
+		// Track ends in screen y, taken once from the track's centre and half its local scale;
+		// they become stale if the track or camera moves afterwards.
+		bottomThumbRestriction = RenderCamera.WorldToScreenPoint(new Vector3(trackObject.transform.position.x, trackObject.transform.position.y - trackObject.transform.localScale.y * 0.5f, trackObject.transform.position.z)).y;
+		topThumbRestriction = RenderCamera.WorldToScreenPoint(new Vector3(trackObject.transform.position.x, trackObject.transform.position.y + trackObject.transform.localScale.y * 0.5f, trackObject.transform.position.z)).y;
+	}
+
+	/// <summary>
+	/// Unity method.
+	/// </summary>
+	private void Update()
+	{
+		RaycastHit hit;
+		// A drag starts only when the press ray hits the thumb's own collider.
+		if (Input.GetMouseButtonDown(0) && 
+			Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, Camera.main.farClipPlane - Camera.main.nearClipPlane) &&
+			hit.collider == thumbObject.GetComponent<Collider>())
+		{
+			thumbObject.SetState(1f);
+			isKeep = true;
+			if (OnBeginScroll != null)
+			{
+				OnBeginScroll();
+			}
+		}
+
+		if (isKeep)
+		{
+			if (Input.GetMouseButtonUp(0))
+			{
+				thumbObject.SetState(0f);
+				isKeep = false;
+			}
+			else if (Input.GetMouseButton(0))
+			{
+				Vector3 thumPosition = Camera.main.WorldToScreenPoint(thumbObject.transform.position);
+				// Only the thumb's y follows the pointer, clamped to the track; x and depth are
+				// kept from its current screen position.
+				thumPosition.y = Mathf.Clamp(Input.mousePosition.y, bottomThumbRestriction, topThumbRestriction);
+				thumbObject.transform.position = Camera.main.ScreenToWorldPoint(thumPosition);
+				if (OnScroll != null)
+				{
+					// The reported value is inverted: the bottom end gives 1 and the top end 0,
+					// the midpoint 0.5.
+					OnScroll(1f - (thumPosition.y - bottomThumbRestriction) / (topThumbRestriction - bottomThumbRestriction));
+				}
+
+				if (Vector3.Distance(thumPosition, Input.mousePosition) > KeepTouchPixelDistance)
+				{
+					thumbObject.SetState(0f);
+					isKeep = false;
+				}
+			}
+
+			// OnEndScroll fires once, on the frame the drag ends, either from release or from
+			// straying too far.
+			if (!isKeep && OnEndScroll != null)
+			{
+				OnEndScroll();
+			}
+		}
+	}
+	
+	/// <summary>
+	/// Slider active state.
+	/// </summary>
+	public bool IsActive
+	{
+		set
+		{
+			isEnabled = value;
+
+			if (GetComponent<Collider>() != null)
+			{
+				GetComponent<Collider>().enabled = isEnabled;
+			}
+
+			List<Collider> colliderList = GetComponentsInChildren<Collider>().ToList();
+			colliderList.ForEach(x => x.enabled = isEnabled);
+
+			if (GetComponent<Renderer>() != null)
+			{
+				GetComponent<Renderer>().enabled = isEnabled;
+			}
+
+			List<Renderer> rendererList = GetComponentsInChildren<Renderer>().ToList();
+			rendererList.ForEach(x => x.enabled = isEnabled);
+		}
+
+		get
+		{
+			return isEnabled;
+		}
+	}
+
+	/// <summary>
+	/// Assign thumb point to target value.
+	/// </summary>
+	/// <param name="value">Target value.</param>
+	public void AssignThumbToValue(float value)
+	{
+		Vector3 thumPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
+		// Uses the unreversed mapping, so value 0 puts the thumb at the bottom end, which OnScroll
+		// reports as 1.
+		thumPosition.y = Mathf.Lerp(bottomThumbRestriction, topThumbRestriction, value);
+		thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumPosition);
+	}
+}
