@@ -198,6 +198,7 @@ public static class Scenes
 
         var preview = Make("CRBookMarkerPreview", booksMenu.transform, new Vector3(0f, 0f, 1f));
         Quad("Preview", preview.transform, Vector3.zero, 1f, "_MainTex", null, "_Color", Color.white);
+        Quad("Frame", preview.transform, new Vector3(0f, 0f, 0.01f), 1.1f, "_Color", new Color(1f, 1f, 1f, 0.8f));
         preview.AddComponent<CRBookMarkerPreview>();
 
         booksMenu.AddComponent<CRBooksMenu>();
