@@ -17,14 +17,9 @@ public class CRTwoSideControl : MonoBehaviour
     private CRAutoRotation autoRotation;
 
     /// <summary>
-    /// The angles the current turn left at rest.
+    /// The angles of the closed side.
     /// </summary>
-    private Vector3 turnStartRotation;
-
-    /// <summary>
-    /// The angles the current turn ends at.
-    /// </summary>
-    private Vector3 turnEndRotation;
+    private Vector3 closedRotation;
 
     /// <summary>
     /// Unity method.
@@ -39,6 +34,7 @@ public class CRTwoSideControl : MonoBehaviour
         }
 
         autoRotation.AtLocal = true;
+        closedRotation = transform.localEulerAngles;
     }
 
     /// <summary>
@@ -64,7 +60,7 @@ public class CRTwoSideControl : MonoBehaviour
         }
 
         isOpened = true;
-        Turn(180f);
+        Turn(new Vector3(closedRotation.x, closedRotation.y + 180f, closedRotation.z));
     }
 
     /// <summary>
@@ -78,46 +74,16 @@ public class CRTwoSideControl : MonoBehaviour
         }
 
         isOpened = false;
-        Turn(-180f);
+        Turn(closedRotation);
     }
 
     /// <summary>
-    /// Turns the control by the angle about its y axis from its current angles; a turn that is
-    /// still running is stopped and played back to the angles it started from instead, since
-    /// CRAutoRotation ignores a new play while it runs.
+    /// Turns the control from where it stands to the angles; a turn still running is stopped first,
+    /// since CRAutoRotation ignores a new play while it runs.
     /// </summary>
-    private void Turn(float angle)
+    private void Turn(Vector3 endRotation)
     {
-        Vector3 currentRotation = transform.localEulerAngles;
-
-        if (autoRotation.IsPlaying)
-        {
-            autoRotation.Stop();
-
-            // The turn goes back where it came from, and a later reversal goes on to where it was
-            // heading.
-            Vector3 endRotation = turnStartRotation;
-            turnStartRotation = turnEndRotation;
-            turnEndRotation = endRotation;
-            // The angles read back are kept within 0 to 360, so y is taken within half a turn of the
-            // end angle to turn back the short way.
-            float deltaY = (currentRotation.y - endRotation.y) % 360f;
-            if (deltaY > 180f)
-            {
-                deltaY -= 360f;
-            }
-            else if (deltaY < -180f)
-            {
-                deltaY += 360f;
-            }
-            currentRotation = new Vector3(endRotation.x, endRotation.y + deltaY, endRotation.z);
-        }
-        else
-        {
-            turnStartRotation = currentRotation;
-            turnEndRotation = new Vector3(currentRotation.x, currentRotation.y + angle, currentRotation.z);
-        }
-
-        autoRotation.Play(currentRotation, turnEndRotation);
+        autoRotation.Stop();
+        autoRotation.Play(transform.localEulerAngles, endRotation);
     }
 }

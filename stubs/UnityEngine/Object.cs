@@ -320,29 +320,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// Finds an active object by name, or by a path of names from its root.
-        /// </summary>
-        public static GameObject Find(string path)
-        {
-            string[] names = path.Trim('/').Split('/');
-            foreach (GameObject root in Player.objects.ToList().Where(x => x.transform.parent == null && x.activeInHierarchy))
-            {
-                Transform current = root.name == names[0] ? root.transform : null;
-                for (int i = 1; i < names.Length && current != null; i++)
-                {
-                    current = current.FindChild(names[i]);
-                }
-
-                if (current != null && current.gameObject.activeInHierarchy)
-                {
-                    return current.gameObject;
-                }
-            }
-
-            return null;
-        }
-
         internal void DestroyTree()
         {
             if (destroyed)
