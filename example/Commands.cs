@@ -134,23 +134,13 @@ public class Commands
             return;
         }
 
-        Vector3? point = ScreenPoint(target);
-        if (point == null)
-        {
-            output.WriteLine("No enabled camera draws " + target.name);
-            return;
-        }
-
-        Player.SetPointer(point.Value, true);
-        Player.Frame();
-        Player.SetPointer(point.Value, false);
-        Player.Frame();
+        Drag(target, 0f, 0f, 0);
     }
 
     /// <summary>
-    /// A press on the object, a move of dx, dy screen pixels over a few frames, and a release.
+    /// A press on the object, a move of dx, dy screen pixels over that many frames, and a release.
     /// </summary>
-    private void Drag(GameObject target, float dx, float dy)
+    private void Drag(GameObject target, float dx, float dy, int moveFrames = DragFrames)
     {
         Vector3? point = ScreenPoint(target);
         if (point == null)
@@ -161,9 +151,9 @@ public class Commands
 
         Player.SetPointer(point.Value, true);
         Player.Frame();
-        for (int i = 1; i <= DragFrames; i++)
+        for (int i = 1; i <= moveFrames; i++)
         {
-            Player.SetPointer(point.Value + new Vector3(dx, dy, 0f) * i / DragFrames, true);
+            Player.SetPointer(point.Value + new Vector3(dx, dy, 0f) * i / moveFrames, true);
             Player.Frame();
         }
 
