@@ -130,7 +130,6 @@ public class Commands
                 output.WriteLine(target.name + " is not clickable now");
             }
 
-            Player.Frame();
             return;
         }
 

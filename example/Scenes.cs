@@ -134,8 +134,9 @@ public static class Scenes
         motion.Velocity = 3f;
         motion.Acceleration = 6f;
 
-        Quad("Background", container.transform, new Vector3(0f, 0.6f, 0.1f), 1f, "_Color", Color.white)
-            .transform.localScale = new Vector3(2.8f, 1.2f, 0.1f);
+        var background = Quad("Background", container.transform, new Vector3(0f, 0.6f, 0.1f), 1f, "_Color", Color.white);
+        background.transform.localScale = new Vector3(2.8f, 1.2f, 0.1f);
+        background.AddComponent<BoxCollider>();
         Button("BookMenuButton", container.transform, new Vector3(0f, 0.5f, 0f), 0.1f).AddComponent<CRAutoRotation>().AtLocal = true;
         Button("MusicButton", container.transform, new Vector3(0f, 0.3f, 0f), 0.1f).AddComponent<CRAutoRotation>().AtLocal = true;
         Button("SoundButton", container.transform, new Vector3(0f, 0.3f, 0f), 0.1f).AddComponent<CRAutoRotation>().AtLocal = true;
@@ -226,12 +227,12 @@ public static class Scenes
         var border = Make("CanvasBorder", paint.transform, Vector3.zero);
         Quad("Left", border.transform, new Vector3(-0.5f, 0f, 0f), 0.02f, "_Color", Color.black);
         Quad("Right", border.transform, new Vector3(0.5f, 0f, 0f), 0.02f, "_Color", Color.black);
-        paint.AddComponent<CRPaint>().RenderTargetSize = 128;
+        paint.AddComponent<CRPaint>().RenderTargetSize = 64;
 
         Color[] colours = { new Color(1f, 0f, 0f), new Color(0f, 0.6f, 0f), new Color(0f, 0f, 1f) };
         for (int i = 0; i < colours.Length; i++)
         {
-            var pencilObject = Quad("Pencil" + (i + 1), root.transform, new Vector3(-1.2f, 0.5f - 0.3f * i, 4f), 1f, "_Color", colours[i]);
+            var pencilObject = Quad("Pencil" + (i + 1), root.transform, new Vector3(-1.2f, 0.2f - 0.3f * i, 4f), 1f, "_Color", colours[i]);
             pencilObject.transform.localScale = new Vector3(0.2f, 0.1f, 0.1f);
             pencilObject.AddComponent<BoxCollider>();
             var pencil = pencilObject.AddComponent<CRPaintPencil>();
@@ -239,7 +240,7 @@ public static class Scenes
             pencil.IsDefault = i == 1;
         }
 
-        Quad("PencilSelection", root.transform, new Vector3(-1.2f, 0.5f, 4f), 0.25f, "_Color", Color.white);
+        Quad("PencilSelection", root.transform, new Vector3(-1.2f, 0.2f, 4f), 0.25f, "_Color", Color.white);
         string[] rightButtons = { "PaintGallerey", "PaintEraser", "PaintClear", "PaintRunScene" };
         for (int i = 0; i < rightButtons.Length; i++)
         {
