@@ -234,18 +234,9 @@ public class ShelfTests
 
         var button = App.Find<Button>(Restore);
         GameObject loading = App.Find(Restore + "/Loading");
-        bool loadingOnClick = false;
-        bool lockedOnClick = false;
-        // The command clicks and then runs a frame, in which the store already answers; a listener
-        // after the menu's own sees the button as the click left it.
-        button.onClick.AddListener(() =>
-        {
-            loadingOnClick = loading.activeSelf;
-            lockedOnClick = !button.interactable;
-        });
         App.Type("tap " + Restore);
-        Assert.True(loadingOnClick);
-        Assert.True(lockedOnClick);
+        Assert.True(loading.activeSelf);
+        Assert.False(button.interactable);
 
         App.Until(() => App.Find<Text>(Restore + "/Text").text == "Ok");
         Assert.False(loading.activeSelf);
