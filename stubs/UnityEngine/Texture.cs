@@ -66,7 +66,7 @@ namespace UnityEngine
             {
                 return Color.clear;
             }
-            return pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
+            return pixels[Math.Clamp(y, 0, h - 1) * w + Math.Clamp(x, 0, w - 1)];
         }
 
         /// <summary>Sets the pixel at (x, y); coordinates outside the texture are ignored.</summary>
