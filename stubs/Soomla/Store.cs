@@ -53,13 +53,8 @@ namespace Soomla.Store
         public MarketItem MarketItem;
 
         public PurchaseWithMarket(string productId, double price)
-            : this(new MarketItem(productId, price))
         {
-        }
-
-        public PurchaseWithMarket(MarketItem marketItem)
-        {
-            MarketItem = marketItem;
+            MarketItem = new MarketItem(productId, price);
         }
     }
 

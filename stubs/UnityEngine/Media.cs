@@ -26,7 +26,6 @@ namespace UnityEngine
         public string name;
         public int layer;
         public bool enabled;
-        public float weight;
     }
 
     /// <summary>
@@ -56,7 +55,6 @@ namespace UnityEngine
 
             states.Where(x => x.layer == state.layer).ToList().ForEach(x => x.enabled = false);
             state.enabled = true;
-            state.weight = 1f;
             return true;
         }
 
@@ -70,7 +68,6 @@ namespace UnityEngine
         {
             AnimationState state = this[animation];
             state.enabled = true;
-            state.weight = targetWeight;
         }
 
         public bool IsPlaying(string name)
