@@ -296,16 +296,18 @@ public class CRMainMenu : MonoBehaviour
                 else if (button == musicButton) {
                     button.DoTouchAnimation();
                     button.OnTouchAnimationComplete = (targetButton) => {
+                        CRAutoRotation autoRotation = targetButton.GetComponent<CRAutoRotation>();
+                        // The toggle flips 180 degrees, matching the angles Show sets from the
+                        // settings; a tap while it still turns changes nothing.
+                        if (autoRotation.IsPlaying) {
+                            return;
+                        }
+
                         CRGlobalSettings.IsMusicEnabled = !CRGlobalSettings.IsMusicEnabled;
 
                         CRGlobalSettings.SaveSettings();
 
-                        CRAutoRotation autoRotation = targetButton.GetComponent<CRAutoRotation>();
-                        // The toggle flips 180 degrees, matching the angles Show sets from the
-                        // settings; a flip already turning is not restarted.
-                        if (!autoRotation.IsPlaying) {
-                            autoRotation.Play(targetButton.transform.localEulerAngles, new Vector3(targetButton.transform.localEulerAngles.x + 180f, targetButton.transform.localEulerAngles.y, targetButton.transform.localEulerAngles.z));
-                        }
+                        autoRotation.Play(targetButton.transform.localEulerAngles, new Vector3(targetButton.transform.localEulerAngles.x + 180f, targetButton.transform.localEulerAngles.y, targetButton.transform.localEulerAngles.z));
 
                         if (CRGlobalSettings.IsMusicEnabled) {
                             soundManager.IsMusicEnabled = true;
@@ -326,14 +328,16 @@ public class CRMainMenu : MonoBehaviour
                 else if (button == soundButton) {
                     button.DoTouchAnimation();
                     button.OnTouchAnimationComplete = (targetButton) => {
+                        CRAutoRotation autoRotation = targetButton.GetComponent<CRAutoRotation>();
+                        if (autoRotation.IsPlaying) {
+                            return;
+                        }
+
                         CRGlobalSettings.IsSoundEnabled = !CRGlobalSettings.IsSoundEnabled;
 
                         CRGlobalSettings.SaveSettings();
 
-                        CRAutoRotation autoRotation = targetButton.GetComponent<CRAutoRotation>();
-                        if (!autoRotation.IsPlaying) {
-                            autoRotation.Play(targetButton.transform.localEulerAngles, new Vector3(targetButton.transform.localEulerAngles.x + 180f, targetButton.transform.localEulerAngles.y, targetButton.transform.localEulerAngles.z));
-                        }
+                        autoRotation.Play(targetButton.transform.localEulerAngles, new Vector3(targetButton.transform.localEulerAngles.x + 180f, targetButton.transform.localEulerAngles.y, targetButton.transform.localEulerAngles.z));
                         
                         soundManager.IsSoundEnabled = CRGlobalSettings.IsSoundEnabled;
                     };

@@ -34,10 +34,10 @@ public class CRMarkerGallerey : MonoBehaviour
                 CRButton button = hit.collider.GetComponent<CRButton>();
                 if (button != null)
                 {
-                    // Assumes the button is a direct child of a gallery item; for other buttons
-                    // this is null and is passed through as is.
+                    // Only a gallery item's own paint button (a direct child of the item) is handed
+                    // on; other buttons do nothing while the gallery shows.
                     CRMarkerGallereyItem gallereyItem = button.transform.parent.GetComponent<CRMarkerGallereyItem>();
-                    if (button.name.Contains("Paint"))
+                    if (gallereyItem != null && button.name.Contains("Paint"))
                     {
                         button.DoTouchAnimation();
                         // The item is handed to the paint interface only after the touch animation

@@ -208,6 +208,11 @@ public class PaintTests
         Assert.NotSame(Scenes.Page("Book1Page1"), shown);
         Assert.Same(Scenes.Page("Book1Page2"), App.Find<Renderer>(item + "2/MarkerGallereyItemPaintButton").material.GetTexture("_IdleStateMap"));
 
+        // Buttons other than an item's own do nothing while the gallery shows.
+        App.Type("tap CRPaintInterface/PaintEraser", "tap CRPaintInterface/PaintClear", "wait 0.5");
+        Assert.True(gallery.enabled);
+        Assert.DoesNotContain("Exception", App.Log);
+
         App.Type("tap " + item + "2/MarkerGallereyItemPaintButton");
         App.Until(() => !gallery.enabled);
         Assert.Same(Scenes.Page("Book1Page2"), App.Find<Renderer>(Canvas).material.GetTexture("_MainTex"));

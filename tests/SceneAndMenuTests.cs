@@ -159,8 +159,10 @@ public class SceneAndMenuTests
         App.Until(() => !music.Any(x => x.isPlaying) && IsTurnedTo(button, 180f, 0f) && !button.GetComponent<CRAutoRotation>().IsPlaying);
         Assert.Contains("MusicEnabled=False", File.ReadAllText(Path.Combine(dataPath, "appglobalsettings.txt")));
 
-        App.Type("tap CRMainMenu/Container/MusicButton");
-        App.Until(() => music.Any(x => x.isPlaying && x.clip.name == "BookMenuAmbient") && IsTurnedTo(button, 0f, 0f));
+        // A second tap while the button turns changes nothing.
+        App.Type("tap CRMainMenu/Container/MusicButton", "wait 0.35", "tap CRMainMenu/Container/MusicButton", "wait 1");
+        Assert.Contains(music, x => x.isPlaying && x.clip.name == "BookMenuAmbient");
+        Assert.True(IsTurnedTo(button, 0f, 0f));
         Assert.Contains("MusicEnabled=True", File.ReadAllText(Path.Combine(dataPath, "appglobalsettings.txt")));
     }
 
@@ -170,8 +172,9 @@ public class SceneAndMenuTests
         string dataPath = App.Start();
         OpenMenu();
         GameObject soundButton = App.Find("CRMainMenu/Container/SoundButton");
-        App.Type("tap CRMainMenu/Container/SoundButton");
-        App.Until(() => IsTurnedTo(soundButton, 180f, 0f) && !soundButton.GetComponent<CRAutoRotation>().IsPlaying);
+        App.Type("tap CRMainMenu/Container/SoundButton", "wait 0.35", "tap CRMainMenu/Container/SoundButton", "wait 1");
+        Assert.True(IsTurnedTo(soundButton, 180f, 0f));
+        Assert.Contains("SoundEnabled=False", File.ReadAllText(Path.Combine(dataPath, "appglobalsettings.txt")));
         int touches = Count("ButtonTouch");
         App.Type("tap CRMainMenu/Container/AppStoreButton");
         Assert.Equal(touches, Count("ButtonTouch"));
