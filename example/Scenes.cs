@@ -183,7 +183,6 @@ public static class Scenes
             Quad("ProgressBar", bookObject.transform, new Vector3(0f, -0.2f, 0f), 0.2f, "_ProgressLevel", 0f);
 
             var book = bookObject.AddComponent<CRBook>();
-            book.Id = i + 1;
             book.ImageTargetSceneNames = BookPages[i];
             book.MarkerPreviews = BookPages[i].Select(Page).ToArray();
             book.PriceText = Make("Price", bookObject.transform, new Vector3(0.3f, 0f, 0f)).AddComponent<Text>();

@@ -4,6 +4,7 @@ using UnityEngine;
 /// A control with two faces: Open turns it over by 180 degrees about its own y axis and Close
 /// turns it back, through a CRAutoRotation on the same object.
 /// </summary>
+[RequireComponent(typeof(CRAutoRotation))]
 public class CRTwoSideControl : MonoBehaviour
 {
     /// <summary>
@@ -27,12 +28,6 @@ public class CRTwoSideControl : MonoBehaviour
     private void Awake()
     {
         autoRotation = GetComponent<CRAutoRotation>();
-
-        if (autoRotation == null)
-        {
-            autoRotation = gameObject.AddComponent<CRAutoRotation>();
-        }
-
         autoRotation.AtLocal = true;
         closedRotation = transform.localEulerAngles;
     }

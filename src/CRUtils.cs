@@ -30,11 +30,6 @@ public static class CRUtils
     /// </summary>
     public static void PositionMarkerPreviews(List<Transform> previews, int rowLength, float stepX, float stepY, float offsetX, float offsetY)
     {
-        if (previews.Count == 0 || rowLength <= 0)
-        {
-            return;
-        }
-
         // A grid with fewer previews than a row is only as wide as the previews it has; a short
         // last row starts at the left like the others.
         int columnCount = previews.Count < rowLength ? previews.Count : rowLength;

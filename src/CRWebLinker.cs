@@ -11,15 +11,10 @@ public class CRWebLinker : MonoBehaviour
     public string Url;
 
     /// <summary>
-    /// Opens the url, or Url when the url is null; nothing is opened when the address is empty.
+    /// Opens the url, or Url when the url is null.
     /// </summary>
     public void GotoUrl(string url)
     {
-        string address = url != null ? url : Url;
-
-        if (!string.IsNullOrEmpty(address))
-        {
-            Application.OpenURL(address);
-        }
+        Application.OpenURL(url != null ? url : Url);
     }
 }

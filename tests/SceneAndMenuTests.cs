@@ -13,8 +13,9 @@ public class SceneAndMenuTests
     public void TapsInRunningSceneActEmitPlayParticlesOnceExplodeAndDragPansCamera()
     {
         RunScene();
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), x => x.isPlaying);
         App.Type("tap Book1Page1/Emitter");
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), x => x.isPlaying);
+        Assert.True(App.Find<ParticleSystem>("Book1Page1/Sparkles/Particles1").isPlaying);
 
         App.Type("tap Book1Page1/Character/Figure");
         Assert.True(App.Find<Animator>("Book1Page1/Character").GetCurrentAnimatorStateInfo(0).IsName("Wave"));

@@ -161,6 +161,8 @@ public class ShelfTests
         App.Type("tap " + Books + "Book2/ShowButton");
         App.Until(() => App.Find<Renderer>(Books + "Book2/Panel/MarkerPreview_Book2Page2").enabled);
         App.Type("tap " + Books + "Book2/Panel/MarkerPreview_Book2Page2");
+        Assert.False(App.Find<CRInAppPurchaseIdentifier>(Books + "Book2").IsAssetBundleDownloaded);
+        Assert.Contains("Asset bundle does not exist", App.Log);
         App.Until(() => App.Find("CRPaintInterface") != null && !App.Find<CRPreloader>("CRPreloader").IsPlaying);
         Player.Frame();
         Assert.NotNull(App.Find("Book2Page1"));
@@ -203,25 +205,20 @@ public class ShelfTests
     }
 
     [Fact]
-    public void PageOfBoughtBookLogsErrorWhileItsAssetBundleFileIsMissingAndLoadsItOnceTheFileExists()
+    public void PageOfBoughtBookLoadsItsAssetBundleWhenTheFileExists()
     {
         string dataPath = App.Start();
         SoomlaStore.AnswersPaid = true;
-        var identifier = App.Find<CRInAppPurchaseIdentifier>(Books + "Book2");
+        Directory.CreateDirectory(Path.Combine(dataPath, "AssetBundles"));
+        File.WriteAllBytes(Path.Combine(dataPath, "AssetBundles", "book2.unity3d"), new byte[] { 1 });
         App.Type("tap " + Books + "Book2/Buy/BuyButton");
         App.Until(() => App.Log.Contains("OnPaymentComplete: " + Scenes.ForSaleIdentifier));
         App.Type("tap " + Books + "Book2/ShowButton");
         App.Until(() => App.Find<Renderer>(Books + "Book2/Panel/MarkerPreview_Book2Page1").enabled);
 
         App.Type("tap " + Books + "Book2/Panel/MarkerPreview_Book2Page1");
-        Assert.False(identifier.IsAssetBundleDownloaded);
-        Assert.Contains("Asset bundle does not exist", App.Log);
-
-        Directory.CreateDirectory(Path.Combine(dataPath, "AssetBundles"));
-        File.WriteAllBytes(Path.Combine(dataPath, "AssetBundles", "book2.unity3d"), new byte[] { 1 });
-        App.Type("tap " + Books + "Book2/Panel/MarkerPreview_Book2Page1");
-        Assert.True(identifier.IsAssetBundleDownloaded);
-        Assert.Single(Regex.Matches(App.Log, "Asset bundle does not exist"));
+        Assert.True(App.Find<CRInAppPurchaseIdentifier>(Books + "Book2").IsAssetBundleDownloaded);
+        Assert.DoesNotContain("Asset bundle does not exist", App.Log);
     }
 
     [Fact]

@@ -22,15 +22,7 @@ namespace Soomla.Store
     public abstract class VirtualItem
     {
         public string Name;
-        public string Description;
         public string ItemId;
-
-        protected VirtualItem(string name, string description, string itemId)
-        {
-            Name = name;
-            Description = description;
-            ItemId = itemId;
-        }
 
         public override string ToString()
         {
@@ -87,8 +79,9 @@ namespace Soomla.Store
         public PurchaseType PurchaseType;
 
         protected PurchasableVirtualItem(string name, string description, string itemId, PurchaseType purchaseType)
-            : base(name, description, itemId)
         {
+            Name = name;
+            ItemId = itemId;
             PurchaseType = purchaseType;
         }
     }
@@ -125,10 +118,6 @@ namespace Soomla.Store
     /// </summary>
     public class VirtualCurrency : VirtualItem
     {
-        public VirtualCurrency(string name, string description, string itemId)
-            : base(name, description, itemId)
-        {
-        }
     }
 
     /// <summary>
@@ -170,33 +159,14 @@ namespace Soomla.Store
 
         /// <summary>
         /// Takes the goods from the catalogue; OnSoomlaStoreInitialized follows on a later frame.
-        /// A second call does nothing.
         /// </summary>
         public static void Initialize(IStoreAssets storeAssets)
         {
-            if (Initialized)
-            {
-                SoomlaUtils.LogDebug(Tag, "Already initialized");
-                return;
-            }
-
             Initialized = true;
             goods.Clear();
+            goods.AddRange(storeAssets.GetGoods());
 
-            VirtualGood[] storeGoods = storeAssets != null ? storeAssets.GetGoods() : null;
-            if (storeGoods != null)
-            {
-                foreach (VirtualGood good in storeGoods)
-                {
-                    // An item id names one good; a repeated one is left out.
-                    if (good != null && FindGood(good.ItemId) == null)
-                    {
-                        goods.Add(good);
-                    }
-                }
-            }
-
-            SoomlaUtils.LogDebug(Tag, "Initialized with " + goods.Count + " goods");
+            Debug.Log(Tag + ": Initialized with " + goods.Count + " goods");
 
             Answer(() =>
             {
@@ -212,7 +182,7 @@ namespace Soomla.Store
         /// </summary>
         public static void StartIabServiceInBg()
         {
-            SoomlaUtils.LogDebug(Tag, "StartIabServiceInBg");
+            Debug.Log(Tag + ": StartIabServiceInBg");
         }
 
         /// <summary>
@@ -221,12 +191,6 @@ namespace Soomla.Store
         /// </summary>
         public static void RefreshInventory()
         {
-            if (!Initialized)
-            {
-                SoomlaUtils.LogDebug(Tag, "RefreshInventory before Initialize is ignored");
-                return;
-            }
-
             Answer(() =>
             {
                 var marketItems = new List<MarketItem>();
@@ -253,12 +217,6 @@ namespace Soomla.Store
         /// </summary>
         public static void RestoreTransactions()
         {
-            if (!Initialized)
-            {
-                SoomlaUtils.LogDebug(Tag, "RestoreTransactions before Initialize is ignored");
-                return;
-            }
-
             Answer(() =>
             {
                 if (StoreEvents.OnRestoreTransactionsFinished != null)
@@ -345,15 +303,9 @@ namespace Soomla.Store
         /// </summary>
         public static void BuyItem(string itemId, string payload)
         {
-            VirtualGood good = SoomlaStore.Initialized ? SoomlaStore.FindGood(itemId) : null;
-            if (good == null)
-            {
-                SoomlaUtils.LogDebug(Tag, "BuyItem: no good with item id " + itemId);
-                return;
-            }
-
+            VirtualGood good = SoomlaStore.FindGood(itemId);
             bool paid = SoomlaStore.AnswersPaid;
-            SoomlaUtils.LogDebug(Tag, "BuyItem " + itemId + (paid ? " (answered paid)" : " (answered cancelled)"));
+            Debug.Log(Tag + ": BuyItem " + itemId + (paid ? " (answered paid)" : " (answered cancelled)"));
 
             SoomlaStore.Answer(() =>
             {

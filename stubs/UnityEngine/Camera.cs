@@ -91,7 +91,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public Vector3 point;
         public float distance;
         public Vector2 textureCoord;
     }
@@ -193,7 +192,6 @@ namespace UnityEngine
                     found = true;
                     hitInfo.collider = collider;
                     hitInfo.distance = distance;
-                    hitInfo.point = ray.GetPoint(distance);
                     hitInfo.textureCoord = new Vector2(point.x + 0.5f, point.y + 0.5f);
                 }
             }

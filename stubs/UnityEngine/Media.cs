@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public enum QueueMode
     {
-        CompleteOthers = 0,
         PlayNow = 4
     }
 

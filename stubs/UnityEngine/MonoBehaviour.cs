@@ -69,19 +69,18 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A running routine: a stack of enumerators and what the top one waits for.
+    /// A running routine and what it waits for.
     /// </summary>
     public sealed class Coroutine : YieldInstruction
     {
-        private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        private readonly IEnumerator routine;
         private object waitFor;
         private float resumeTime;
         internal bool stopped;
-        internal bool finished;
 
         internal Coroutine(IEnumerator routine)
         {
-            stack.Push(routine);
+            this.routine = routine;
         }
 
         internal bool IsReady
@@ -96,10 +95,6 @@ namespace UnityEngine
                 {
                     return ((AsyncOperation)waitFor).isDone;
                 }
-                if (waitFor is Coroutine)
-                {
-                    return ((Coroutine)waitFor).finished;
-                }
                 return true;
             }
         }
@@ -109,32 +104,18 @@ namespace UnityEngine
         /// </summary>
         internal bool Step()
         {
-            while (stack.Count > 0 && !stopped)
+            if (!routine.MoveNext())
             {
-                IEnumerator top = stack.Peek();
-                if (!top.MoveNext())
-                {
-                    stack.Pop();
-                    continue;
-                }
-
-                if (top.Current is IEnumerator)
-                {
-                    stack.Push((IEnumerator)top.Current);
-                    continue;
-                }
-
-                waitFor = top.Current;
-                if (waitFor is WaitForSeconds)
-                {
-                    resumeTime = Time.time + ((WaitForSeconds)waitFor).seconds;
-                }
-
-                return false;
+                return true;
             }
 
-            finished = true;
-            return true;
+            waitFor = routine.Current;
+            if (waitFor is WaitForSeconds)
+            {
+                resumeTime = Time.time + ((WaitForSeconds)waitFor).seconds;
+            }
+
+            return false;
         }
     }
 

@@ -87,11 +87,6 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject gameObject = target is Component ? ((Component)target).gameObject : target as GameObject;
-            if (gameObject == null)
-            {
-                return;
-            }
-
             if (gameObject.transform.parent != null)
             {
                 Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects: " + gameObject.name);
