@@ -330,7 +330,10 @@ public static class Scenes
         var model = root.AddComponent<CRMarkerModel>();
         model.IndexInGallerey = index;
         model.IdleMusic = Clip(sceneName + "Music");
-        root.AddComponent<CRNoiseFade>().FadeVelocity = 2f;
+        var fade = root.AddComponent<CRNoiseFade>();
+        fade.FadeVelocity = 2f;
+        // Hidden until the page runs, so the scene fades in from nothing.
+        fade.StartFadeValue = 0f;
     }
 
     private static GameObject BuildMarkerPreviewItem()

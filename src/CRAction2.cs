@@ -65,8 +65,8 @@ public class CRAction2 : MonoBehaviour
     /// </summary>
     public void Play(CRAction2AnimationConnector animationConnector, CRSoundManager soundManager = null)
     {
-        // animationConnector must not be null; the caller passes whatever connector the hit
-        // collider carries.
+        // animationConnector must not be null; the caller passes the hit collider's connector only
+        // when it carries one.
         animationConnector.Play(this.animator, this.IdleAnimationName, soundManager);
     }
 }

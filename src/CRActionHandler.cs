@@ -90,9 +90,9 @@ public class CRActionHandler : MonoBehaviour
                     return;
                 }
 
-                if (action2 != null)
+                var animationConnector = raycastHit.collider.GetComponent<CRAction2AnimationConnector>();
+                if (action2 != null && animationConnector != null)
                 {
-                    var animationConnector = raycastHit.collider.GetComponent<CRAction2AnimationConnector>();
                     action2.Play(animationConnector, this.soundManager);
                 }
                 if (action3 != null)

@@ -331,10 +331,10 @@ public class CRBook : MonoBehaviour
             quad.name = "MarkerPreview_" + texture2d.name;
             quad.GetComponent<Renderer>().material.SetTexture("_IdleStateMap", texture != null ? texture : texture2d);
             quad.GetComponent<Renderer>().enabled = false;
-            quad.transform.localScale = new Vector3(previewLocalScale, previewLocalScale, 1.0f);
-            // Parented after scaling, so the local scale set above is kept relative to the panel
+            // Parented before scaling, so the local scale set below is relative to the panel
             // rather than to world space.
             quad.transform.parent = this.panel.transform;
+            quad.transform.localScale = new Vector3(previewLocalScale, previewLocalScale, 1.0f);
             quad.transform.localPosition = new Vector3(0, 0, -0.05f);
 
             this.markerPreviewList.Add(quad.transform);

@@ -307,11 +307,12 @@ public class CRBooksMenu : MonoBehaviour
 									}
 								}
 								
+								CRBook tappedBook = currentBook;
 								targetButton.DoTouchAnimation();
 								targetButton.OnTouchAnimationComplete = (CRButton targetButton2) =>
 								{
-									currentBook.HidePreview();
-									currentBook.LoadPaint(preloader, FindObjectOfType<CRPreloaderSceneSettings>(), currentBook.GetMarkerPreviewIndex(markerPreview));
+									tappedBook.HidePreview();
+									tappedBook.LoadPaint(preloader, FindObjectOfType<CRPreloaderSceneSettings>(), tappedBook.GetMarkerPreviewIndex(markerPreview));
 								};
 							}
 							else

@@ -70,7 +70,7 @@ public class CRHorizontalScroll : MonoBehaviour
 		RaycastHit hit;
 		// A drag starts only when the press ray hits the thumb's own collider.
 		if (Input.GetMouseButtonDown(0) && 
-			Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, Camera.main.farClipPlane - Camera.main.nearClipPlane) &&
+			Physics.Raycast(RenderCamera.ScreenPointToRay(Input.mousePosition), out hit, RenderCamera.farClipPlane - RenderCamera.nearClipPlane) &&
 			hit.collider == thumbObject.GetComponent<Collider>())
 		{
 			thumbObject.SetState(1f);
@@ -90,11 +90,11 @@ public class CRHorizontalScroll : MonoBehaviour
 			}
 			else if (Input.GetMouseButton(0))
 			{
-				Vector3 thumPosition = Camera.main.WorldToScreenPoint(thumbObject.transform.position);
+				Vector3 thumPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
 				// Only the thumb's x follows the pointer, clamped to the track; y and depth are
 				// kept from its current screen position.
 				thumPosition.x = Mathf.Clamp(Input.mousePosition.x, leftThumbRestriction, rightThumbRestriction);
-				thumbObject.transform.position = Camera.main.ScreenToWorldPoint(thumPosition);
+				thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumPosition);
 				if (OnScroll != null)
 				{
 					// The reported value is inverted: the left end gives 1 and the right end 0,
@@ -157,9 +157,9 @@ public class CRHorizontalScroll : MonoBehaviour
 	public void AssignThumbToValue(float value)
 	{
 		Vector3 thumPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
-		// Uses the unreversed mapping, so value 0 puts the thumb at the left end, which OnScroll
-		// reports as 1.
-		thumPosition.x = Mathf.Lerp(leftThumbRestriction, rightThumbRestriction, value);
+		// Uses the reversed mapping of OnScroll, so value 0 puts the thumb at the right end, which
+		// OnScroll reports as 0.
+		thumPosition.x = Mathf.Lerp(rightThumbRestriction, leftThumbRestriction, value);
 		thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumPosition);
 	}
 }

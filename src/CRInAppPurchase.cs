@@ -247,8 +247,8 @@ public class CRInAppPurchase : MonoBehaviour
     }
 
     /// <summary>
-    /// Expects "productId/contentLength/percent", e.g. "book1/2048/0.5"; the float parse follows
-    /// the current culture.
+    /// Expects "productId/contentLength/percent", e.g. "book1/2048/0.5"; the percent is read with
+    /// a dot, whatever the device's culture.
     /// </summary>
     public void _OnDownloadActive(string message)
     {
@@ -256,7 +256,7 @@ public class CRInAppPurchase : MonoBehaviour
 
         string productId = values[0];
         int contentLen = Convert.ToInt32(values[1]);
-        float percent = Convert.ToSingle(values[2]);
+        float percent = Convert.ToSingle(values[2], System.Globalization.CultureInfo.InvariantCulture);
 
         if (OnDownloadActive != null)
         {

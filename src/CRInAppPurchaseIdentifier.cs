@@ -26,6 +26,9 @@ public class CRInAppPurchaseIdentifier : MonoBehaviour
         AssetBundle assetBundle = AssetBundle.CreateFromFile(bundleFilaPath);
         
         assetBundle.LoadAllAssets();
+        // The loaded assets stay; the bundle itself is released so a later load of the same file
+        // succeeds.
+        assetBundle.Unload(false);
 
         return true;
     }

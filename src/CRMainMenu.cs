@@ -168,8 +168,8 @@ public class CRMainMenu : MonoBehaviour
         List<Camera> cameraList = GameObject.FindObjectsOfType<Camera>().ToList();
         cameraList.ForEach((x) => {
             if (x != GetComponent<Camera>()) {
-                // Clearing no bits with ~0 leaves every other camera's mask unchanged.
-                x.cullingMask &= ~0;
+                // Layer 24 is drawn by the menu's own camera only.
+                x.cullingMask &= ~(1 << 24);
             }
         });
     }

@@ -151,9 +151,9 @@ public class CRMarkerModel : MonoBehaviour
         Vector3 newSceneCameraPosition = sceneCameraDefaultPosition + sceneCameraDefaultRight * sceneCameraOffsetPosition.x + sceneCameraDefaultUp * sceneCameraOffsetPosition.y;
 
         sceneCamera.transform.position = newSceneCameraPosition;
-        // Looks at a world point FocusDistance along the starting forward direction, so the camera
+        // Looks at the world point FocusDistance in front of the starting position, so the camera
         // turns toward one spot while it pans.
-        sceneCamera.transform.LookAt(sceneCameraDefaultForward * FocusDistance);
+        sceneCamera.transform.LookAt(sceneCameraDefaultPosition + sceneCameraDefaultForward * FocusDistance);
     }
 
     /// <summary>
@@ -169,7 +169,7 @@ public class CRMarkerModel : MonoBehaviour
 			sceneCamera.enabled = true;
 			
 			sceneCamera.transform.position = sceneCameraDefaultPosition;
-            sceneCamera.transform.LookAt(sceneCameraDefaultForward);
+            sceneCamera.transform.LookAt(sceneCameraDefaultPosition + sceneCameraDefaultForward * FocusDistance);
             sceneCameraDeltaPosition = Vector3.zero;
             sceneCameraOffsetPosition = Vector3.zero;
         }

@@ -17,12 +17,14 @@ public class CRNoiseFade : MonoBehaviour
     float currentFadeVelocity;
 
     /// <summary>
-    /// Starts at 0 whatever StartFadeValue is, so the first Show or Hide fades from 0.
+    /// Starts at StartFadeValue, so the first Show or Hide fades from the value set in Awake.
     /// </summary>
     float currentFade;
 
     void Awake()
     {
+        currentFade = StartFadeValue;
+
         // Includes inactive children so objects switched on later also fade.
         rendererList = GetComponentsInChildren<Renderer>(true).ToList();
 

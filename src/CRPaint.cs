@@ -85,6 +85,11 @@ public class CRPaint : MonoBehaviour
 		isEnabled = true;
 	}
 
+	void OnDestroy()
+	{
+		Destroy(canvasTexture);
+	}
+
 	void Update ()
 	{
 		if(!isEnabled)
@@ -174,9 +179,8 @@ public class CRPaint : MonoBehaviour
 
 	public float LinearBrushSize
 	{
-		// Divides by the maximum only, so it does not invert the setter: at 0 the setter gives
-		// 0.075, which reads back as 0.25.
-		get { return BrushSize / MaxBrushSize; }
+		// Inverts the setter: the minimum reads back as 0 and the maximum as 1.
+		get { return (BrushSize - MinBrushSize) / (MaxBrushSize - MinBrushSize); }
 		set { BrushSize = Mathf.Lerp(MinBrushSize, MaxBrushSize, value); }
 	}
 
@@ -188,6 +192,7 @@ public class CRPaint : MonoBehaviour
 			canvasPlane.transform.localScale = new Vector3(value, value, 1.0f);
 			brushPlane.transform.localScale = new Vector3(value, value, 1.0f);
 			brushMarker.transform.localScale = new Vector3(value, value, 1.0f);
+			pureCanvasPlane.transform.localScale = new Vector3(value, value, 1.0f);
 			// The camera must cover the scaled canvas exactly; at scale 2 the orthographic size
 			// becomes 1.
 			canvasCamera.GetComponent<Camera>().orthographicSize = value * 0.5f;	
@@ -205,6 +210,7 @@ public class CRPaint : MonoBehaviour
 			canvasPlane.transform.localPosition = canvasPosition;
 			brushPlane.transform.localPosition = canvasPosition;
 			brushMarker.transform.localPosition = canvasPosition;
+			pureCanvasPlane.transform.localPosition = canvasPosition;
 			var cameraPosition = canvasCamera.transform.localPosition;
 			cameraPosition.x = value.x;
 			cameraPosition.y = value.y;
@@ -245,8 +251,8 @@ public class CRPaint : MonoBehaviour
 		// Redraws the pure canvas into the render texture once so painting continues from the
 		// assigned picture.
 		canvasCamera.GetComponent<CRPaintCamera>().FillByPureCanvas(pureCanvasPlane.GetComponent<Renderer>());
-		// Recentres the camera but leaves the planes where they are.
-		canvasCamera.transform.localPosition = new Vector3(0.0f, 0.0f, canvasCamera.transform.localPosition.z);
+		// Keeps the camera over the planes, wherever the canvas was moved.
+		canvasCamera.transform.localPosition = new Vector3(canvasPlane.transform.localPosition.x, canvasPlane.transform.localPosition.y, canvasCamera.transform.localPosition.z);
 		canvasWasModified = false;
 	}
 

@@ -150,6 +150,7 @@ public class CRPreloader : MonoBehaviour
     {
         currentTime = DateTime.Now.Ticks;
         sceneLoadingComplete = false;
+        isDurationTimeLeft = false;
         loadedScenesCount = 0;
     }
 

@@ -24,5 +24,7 @@ public class OpenPageTests
         Assert.Equal(new[] { "MarkerPreview_Book1Page1", "MarkerPreview_Book1Page2" },
             gallery.GetComponentsInChildren<CRMarkerGallereyItem>(true).Select(x => x.name).ToArray());
         Assert.False(gallery.GetComponent<CRMarkerGallerey>().enabled);
+        // Only the menu's own camera draws the menu's layer.
+        Assert.Equal(0, App.Find<Camera>("CRPaintInterface").cullingMask & (1 << 24));
     }
 }

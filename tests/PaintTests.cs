@@ -126,6 +126,26 @@ public class PaintTests
         Player.Frame();
         Assert.False(marker.enabled);
         Assert.Equal(bottomSize, paint.BrushSize);
+
+        // A scroll drawn by another camera than the main one is grabbed and moved through that camera.
+        Camera sceneCamera = App.Find<Camera>("Book1Page1/SceneCamera");
+        var scroll = new GameObject("SceneScroll");
+        scroll.SetActive(false);
+        new GameObject("Track").transform.parent = scroll.transform;
+        var sceneThumb = new GameObject("Thumb", typeof(BoxCollider), typeof(CRButton));
+        sceneThumb.transform.parent = scroll.transform;
+        var sceneScroll = scroll.AddComponent<CRVerticalScroll>();
+        sceneScroll.RenderCamera = sceneCamera;
+        float value = -1f;
+        sceneScroll.OnScroll = x => value = x;
+        scroll.SetActive(true);
+        Vector3 press = sceneCamera.WorldToScreenPoint(sceneThumb.transform.position);
+        Player.SetPointer(press, true);
+        Player.Frame();
+        Player.SetPointer(press + new Vector3(0f, 10f, 0f), true);
+        Player.Frame();
+        Assert.InRange(value, 0.01f, 0.49f);
+        Assert.Equal(press.y + 10f, sceneCamera.WorldToScreenPoint(sceneThumb.transform.position).y, 1);
     }
 
     [Fact]
@@ -154,6 +174,17 @@ public class PaintTests
         Assert.Equal(-60f / 384f, paint.CanvasPosition.y, 3);
         Assert.Equal(paint.CanvasPosition.y, App.Find(Canvas).transform.localPosition.y, 3);
         Assert.Equal(2f, paint.CanvasScale);
+
+        // A page taken from the gallery is drawn where the moved canvas is.
+        CRMarkerGallerey gallery = App.Find<CRMarkerGallerey>("CRPaintInterface/CRMarkerGallerey");
+        App.Type("tap CRPaintInterface/PaintGallerey");
+        App.Until(() => gallery.enabled);
+        App.Type("tap CRPaintInterface/CRMarkerGallerey/MarkerPreview_Book1Page2/MarkerGallereyItemPaintButton");
+        App.Until(() => !gallery.enabled);
+        Transform canvasCamera = App.Find("CRPaintInterface/CRPaint/CanvasCamera").transform;
+        Transform pureCanvas = App.Find("CRPaintInterface/CRPaint/PureCanvas").transform;
+        Assert.Equal(new[] { paint.CanvasPosition.x, paint.CanvasPosition.y, 2f }, new[] { canvasCamera.localPosition.x, canvasCamera.localPosition.y, pureCanvas.localScale.x });
+        Assert.Equal(paint.CanvasPosition.y, pureCanvas.localPosition.y);
 
         App.Type("tap CRPaintInterface/ZoomOut");
         App.Until(() => paint.CanvasScale == 1f);
@@ -281,5 +312,14 @@ public class PaintTests
         Player.SetPointer(canvas, true);
         Player.Frame();
         Assert.True(brush.enabled);
+
+        // A fade that starts shown fades out from there.
+        var shown = new GameObject("Shown");
+        shown.AddComponent<MeshRenderer>().material = new Material("Shown");
+        Material material = shown.GetComponent<Renderer>().material;
+        material.SetFloat("_Fade", 0f);
+        shown.AddComponent<CRNoiseFade>().Hide();
+        Player.Frame();
+        Assert.InRange(material.GetFloat("_Fade"), 0.9f, 0.99f);
     }
 }

@@ -21,6 +21,15 @@ public class SceneAndMenuTests
         Assert.True(App.Find<Animator>("Book1Page1/Character").GetCurrentAnimatorStateInfo(0).IsName("Wave"));
         Assert.Equal(1, Count("Wave"));
 
+        // A collider under the character with no connector of its own plays nothing and throws nothing.
+        var hat = new GameObject("Hat");
+        hat.layer = 11;
+        hat.transform.parent = App.Find("Book1Page1/Character").transform;
+        hat.transform.localPosition = new Vector3(0f, 2f, 0f);
+        hat.AddComponent<BoxCollider>();
+        App.Type("tap Book1Page1/Character/Hat");
+        Assert.DoesNotContain("Exception", App.Log);
+
         App.Type("tap Book1Page1/Sparkles");
         Assert.All(App.Find("Book1Page1/Sparkles").GetComponentsInChildren<ParticleSystem>(), x => Assert.True(x.isPlaying));
         Assert.Equal(1, Count("Sparkle"));
@@ -32,9 +41,12 @@ public class SceneAndMenuTests
 
         Transform camera = App.Find("Book1Page1/SceneCamera").transform;
         Vector3 start = camera.position;
+        Vector3 focus = start + camera.forward * App.Find<CRMarkerModel>("Book1Page1").FocusDistance;
         App.Type("drag Book1Page1/Body 200 0");
         Assert.True(camera.position.x < start.x);
         Assert.Equal(start.y, camera.position.y, 3);
+        // The camera turns toward the point straight ahead of where it started.
+        Assert.True(Vector3.Distance(camera.forward, (focus - camera.position).normalized) < 0.0001f);
     }
 
     [Fact]
@@ -409,6 +421,12 @@ public class SceneAndMenuTests
 
         preloader.LoadScenes();
         App.Until(() => timeLeft == 1);
+
+        // Once the time has run out, Continue and a new load count it again.
+        new GameObject("NextSettings").AddComponent<CRPreloaderSceneSettings>().SceneNames = new[] { "Book1Page2" };
+        preloader.Continue();
+        preloader.LoadScenes();
+        App.Until(() => timeLeft == 2);
     }
 
     /// <summary>

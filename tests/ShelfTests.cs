@@ -103,6 +103,7 @@ public class ShelfTests
         Assert.False(preview.enabled);
         App.Until(() => preview.enabled);
         Assert.True(App.Find<Renderer>(Books + "Book1/Panel/MarkerPreview_Book1Page2").enabled);
+        Assert.Equal(new[] { 0.325f, 0.325f }, new[] { preview.transform.localScale.x, preview.transform.localScale.y });
         Assert.Equal(1f, panel.GetComponent<Renderer>().material.GetFloat("_OpenPosition"));
         Assert.Equal(book2Y - panel.transform.localScale.y, book2.transform.localPosition.y, 3);
         Assert.Equal(180f, hideButton.localEulerAngles.z, 1);
@@ -219,6 +220,8 @@ public class ShelfTests
         App.Type("tap " + Books + "Book2/Panel/MarkerPreview_Book2Page1");
         Assert.True(App.Find<CRInAppPurchaseIdentifier>(Books + "Book2").IsAssetBundleDownloaded);
         Assert.DoesNotContain("Asset bundle does not exist", App.Log);
+        // The same bundle loads again, as it does when the shelf is opened anew.
+        Assert.True(App.Find<CRInAppPurchaseIdentifier>(Books + "Book2").LoadAssetBundle());
     }
 
     [Fact]

@@ -243,13 +243,30 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A downloaded bundle of assets; there is none where no file is.
+    /// A downloaded bundle of assets; there is none where no file is, nor while a bundle of the
+    /// same file is still loaded.
     /// </summary>
     public class AssetBundle : Object
     {
+        private static HashSet<string> loadedPaths = new HashSet<string>();
+        private string path;
+
         public static AssetBundle CreateFromFile(string path)
         {
-            return File.Exists(path) ? new AssetBundle { name = Path.GetFileNameWithoutExtension(path) } : null;
+            if (!File.Exists(path) || !loadedPaths.Add(Path.GetFullPath(path)))
+            {
+                return null;
+            }
+
+            return new AssetBundle { name = Path.GetFileNameWithoutExtension(path), path = Path.GetFullPath(path) };
+        }
+
+        /// <summary>
+        /// Releases the bundle; the assets already loaded from it stay.
+        /// </summary>
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            loadedPaths.Remove(path);
         }
 
         public Object[] LoadAllAssets()
