@@ -253,12 +253,12 @@ namespace UnityEngine
 
         public static AssetBundle CreateFromFile(string path)
         {
-            if (!File.Exists(path) || !loadedPaths.Add(Path.GetFullPath(path)))
+            if (!File.Exists(path) || !loadedPaths.Add(path))
             {
                 return null;
             }
 
-            return new AssetBundle { name = Path.GetFileNameWithoutExtension(path), path = Path.GetFullPath(path) };
+            return new AssetBundle { name = Path.GetFileNameWithoutExtension(path), path = path };
         }
 
         /// <summary>
