@@ -15,7 +15,7 @@ public class CRButton : MonoBehaviour
 
 	private List<Material> buttonMaterialList;
 	private float currentStatePhase = 0f;
-	private float currentTocuhAnimationDelta = 0f;
+	private float currentTouchAnimationDelta = 0f;
 	private CRSoundManager soundManager;
 
 	/// <summary>
@@ -41,15 +41,15 @@ public class CRButton : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		if (currentTocuhAnimationDelta != 0)
+		if (currentTouchAnimationDelta != 0)
 		{
 			// The phase runs down from 0.5 at TouchAnimationVelocity per second: 0.25 s at the
 			// default 2.
-			currentStatePhase -= currentTocuhAnimationDelta * Time.deltaTime;
+			currentStatePhase -= currentTouchAnimationDelta * Time.deltaTime;
 			if (currentStatePhase < 0)
 			{
 				currentStatePhase = 0;
-				currentTocuhAnimationDelta = 0;
+				currentTouchAnimationDelta = 0;
 
 				// The callback stays assigned after it fires, so later touch animations of this
 				// button invoke it again until it is replaced.
@@ -104,7 +104,7 @@ public class CRButton : MonoBehaviour
 	{
 		// Restarting mid-animation resets the phase to 0.5, so the completion callback fires only
 		// once, at the end.
-		currentTocuhAnimationDelta = TouchAnimationVelocity;
+		currentTouchAnimationDelta = TouchAnimationVelocity;
 		currentStatePhase = 0.5f;
 		buttonMaterialList.ForEach(x => x.SetFloat("_StatePhase", 0.5f));
 		soundManager.PlayButtonTouch();

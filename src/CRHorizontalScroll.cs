@@ -90,19 +90,19 @@ public class CRHorizontalScroll : MonoBehaviour
 			}
 			else if (Input.GetMouseButton(0))
 			{
-				Vector3 thumPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
+				Vector3 thumbPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
 				// Only the thumb's x follows the pointer, clamped to the track; y and depth are
 				// kept from its current screen position.
-				thumPosition.x = Mathf.Clamp(Input.mousePosition.x, leftThumbRestriction, rightThumbRestriction);
-				thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumPosition);
+				thumbPosition.x = Mathf.Clamp(Input.mousePosition.x, leftThumbRestriction, rightThumbRestriction);
+				thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumbPosition);
 				if (OnScroll != null)
 				{
 					// The reported value is inverted: the left end gives 1 and the right end 0,
 					// the midpoint 0.5.
-					OnScroll(1f - (thumPosition.x - leftThumbRestriction) / (rightThumbRestriction - leftThumbRestriction));
+					OnScroll(1f - (thumbPosition.x - leftThumbRestriction) / (rightThumbRestriction - leftThumbRestriction));
 				}
 
-				if (Vector3.Distance(thumPosition, Input.mousePosition) > KeepTouchPixelDistance)
+				if (Vector3.Distance(thumbPosition, Input.mousePosition) > KeepTouchPixelDistance)
 				{
 					thumbObject.SetState(0f);
 					isKeep = false;
@@ -156,10 +156,10 @@ public class CRHorizontalScroll : MonoBehaviour
 	/// <param name="value">Target value.</param>
 	public void AssignThumbToValue(float value)
 	{
-		Vector3 thumPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
+		Vector3 thumbPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
 		// Uses the reversed mapping of OnScroll, so value 0 puts the thumb at the right end, which
 		// OnScroll reports as 0.
-		thumPosition.x = Mathf.Lerp(rightThumbRestriction, leftThumbRestriction, value);
-		thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumPosition);
+		thumbPosition.x = Mathf.Lerp(rightThumbRestriction, leftThumbRestriction, value);
+		thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumbPosition);
 	}
 }

@@ -17,13 +17,13 @@ public class CRInAppPurchaseIdentifier : MonoBehaviour
         int pointPosition = AppleIdentifier.LastIndexOf(".");
         string productId = pointPosition < 0 ? AppleIdentifier : AppleIdentifier.Substring(pointPosition + 1, AppleIdentifier.Length - 
                                                                                            pointPosition - 1);
-        string bundleFilaPath = Application.persistentDataPath + "/AssetBundles/" + productId + ".unity3d";
+        string bundleFilePath = Application.persistentDataPath + "/AssetBundles/" + productId + ".unity3d";
         
         // Returns false when the bundle has not been downloaded yet.
-        if (!File.Exists(bundleFilaPath))
+        if (!File.Exists(bundleFilePath))
             return false;
         
-        AssetBundle assetBundle = AssetBundle.CreateFromFile(bundleFilaPath);
+        AssetBundle assetBundle = AssetBundle.CreateFromFile(bundleFilePath);
         
         assetBundle.LoadAllAssets();
         // The loaded assets stay; the bundle itself is released so a later load of the same file

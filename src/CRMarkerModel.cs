@@ -201,7 +201,7 @@ public class CRMarkerModel : MonoBehaviour
             // Reading materials gives per-renderer copies, so only this model is retextured.
             for (int i = 0; i < childRenderer.materials.Length; i++)
             {
-                if (excludedMaterials != null && excludedMaterials.CheckMaterialOnExludedList(i))
+                if (excludedMaterials != null && excludedMaterials.CheckMaterialOnExcludedList(i))
                     continue;
 
                 // Многие материалы не имеют возможности для назначения текстуры

@@ -7,7 +7,7 @@ public class CRMarkerModelExcludedMaterials : MonoBehaviour
 {
 	public int[] ExcludedMaterialIndicies;
 
-	public bool CheckMaterialOnExludedList(int materialIndex)
+	public bool CheckMaterialOnExcludedList(int materialIndex)
 	{
 		// Index list set in the inspector; Enable skips those material slots when setting the
 		// texture.

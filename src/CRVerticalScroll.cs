@@ -90,19 +90,19 @@ public class CRVerticalScroll : MonoBehaviour
 			}
 			else if (Input.GetMouseButton(0))
 			{
-				Vector3 thumPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
+				Vector3 thumbPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
 				// Only the thumb's y follows the pointer, clamped to the track; x and depth are
 				// kept from its current screen position.
-				thumPosition.y = Mathf.Clamp(Input.mousePosition.y, bottomThumbRestriction, topThumbRestriction);
-				thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumPosition);
+				thumbPosition.y = Mathf.Clamp(Input.mousePosition.y, bottomThumbRestriction, topThumbRestriction);
+				thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumbPosition);
 				if (OnScroll != null)
 				{
 					// The reported value is inverted: the bottom end gives 1 and the top end 0,
 					// the midpoint 0.5.
-					OnScroll(1f - (thumPosition.y - bottomThumbRestriction) / (topThumbRestriction - bottomThumbRestriction));
+					OnScroll(1f - (thumbPosition.y - bottomThumbRestriction) / (topThumbRestriction - bottomThumbRestriction));
 				}
 
-				if (Vector3.Distance(thumPosition, Input.mousePosition) > KeepTouchPixelDistance)
+				if (Vector3.Distance(thumbPosition, Input.mousePosition) > KeepTouchPixelDistance)
 				{
 					thumbObject.SetState(0f);
 					isKeep = false;
@@ -156,10 +156,10 @@ public class CRVerticalScroll : MonoBehaviour
 	/// <param name="value">Target value.</param>
 	public void AssignThumbToValue(float value)
 	{
-		Vector3 thumPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
+		Vector3 thumbPosition = RenderCamera.WorldToScreenPoint(thumbObject.transform.position);
 		// Uses the reversed mapping of OnScroll, so value 0 puts the thumb at the top end, which
 		// OnScroll reports as 0.
-		thumPosition.y = Mathf.Lerp(topThumbRestriction, bottomThumbRestriction, value);
-		thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumPosition);
+		thumbPosition.y = Mathf.Lerp(topThumbRestriction, bottomThumbRestriction, value);
+		thumbObject.transform.position = RenderCamera.ScreenToWorldPoint(thumbPosition);
 	}
 }
