@@ -8,7 +8,7 @@ public class CRApplicationStart : MonoBehaviour
         CRGlobalSettings.LoadSettings();
 
         // Settings must be loaded before the sound flags are copied into the sound manager.
-        var soundManager = GameObject.FindObjectOfType<CRSoundManager>().GetComponent<CRSoundManager>();
+        var soundManager = GameObject.FindObjectOfType<CRSoundManager>();
         soundManager.IsMusicEnabled = CRGlobalSettings.IsMusicEnabled;
         soundManager.IsSoundEnabled = CRGlobalSettings.IsSoundEnabled;
         soundManager.PlayIntro();

@@ -266,10 +266,7 @@ public class CRBook : MonoBehaviour
             // for the panel and closes it again.
             foreach (Transform childTransform in this.transform.parent)
             {
-                var childPosition = childTransform.localPosition;
-                var childPositionY = childPosition.y;
-                var myPosition = this.transform.localPosition;
-                if (childPositionY < myPosition.y && childTransform != this.transform)
+                if (childTransform.localPosition.y < this.transform.localPosition.y && childTransform != this.transform)
                 {
                     childTransform.Translate(0, hideButtonPositionY, 0);
                 }
@@ -398,8 +395,7 @@ public class CRBook : MonoBehaviour
         preloaderSceneSettings.IsAdditiveLoading = true;
 
         GameObject.FindObjectOfType<CRMainMenu>().IsVisible = false;
-        var soundManager = GameObject.FindObjectOfType<CRSoundManager>()
-                                     .GetComponent<CRSoundManager>();
+        var soundManager = GameObject.FindObjectOfType<CRSoundManager>();
 
         soundManager.PlayLoadingAmbient();
         

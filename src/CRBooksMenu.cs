@@ -362,7 +362,6 @@ public class CRBooksMenu : MonoBehaviour
 	/// <returns>Container height in screen units.</returns>
 	private float GetBooksContainerHeight()
 	{
-		CRBook book = booksUiList[booksUiList.Count - 1];
 		// Projects the total list height (AlignSize times book count) to viewport y at the
 		// container depth.
 		return GetComponent<Camera>().WorldToViewportPoint(new Vector3(0, AlignSize * booksUiList.Count, booksContainer.transform.position.z)).y;

@@ -120,7 +120,7 @@ public class CRMainMenu : MonoBehaviour
         camera.clearFlags = CameraClearFlags.Nothing;
         camera.orthographic = true;
         camera.orthographicSize = 1f;
-        camera.aspect = (float)Screen.width / (float)Screen.height;
+        camera.aspect = (float)Screen.width / Screen.height;
         camera.nearClipPlane = 0.01f;
         camera.farClipPlane = 10f;
 

@@ -24,7 +24,7 @@ public class CRSoundManagerAudioFade : MonoBehaviour
             // Fade length scales with timeScale on wall-clock ticks; at timeScale 0, fadeTimeTicks
             // is 0 and alpha becomes infinite, so the fade completes at once.
             long fadeTimeTicks = System.TimeSpan.FromMilliseconds(FadeTime * Time.timeScale).Ticks;
-            float alpha = (float)deltaTime / (float)fadeTimeTicks;
+            float alpha = (float)deltaTime / fadeTimeTicks;
 
             if (isPlayFade)
             {
