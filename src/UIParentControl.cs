@@ -61,27 +61,27 @@ public class UIParentControl : MonoBehaviour
         AnswerText.text = (0).ToString();
 
         // A millisecond seed allows only 1000 distinct sequences.
-        var r = new System.Random(System.DateTime.Now.Millisecond);
+        var random = new System.Random(System.DateTime.Now.Millisecond);
         // The upper bound is exclusive, so the answer is 2 to 9.
-        currentAnswer = r.Next(2, 10);
+        currentAnswer = random.Next(2, 10);
 
-        var arr = new List<string>();
+        var questionList = new List<string>();
 
         // The list is never empty: for any answer n, 1 + (n-1) = n fits in 1..14.
         for (int i = 1; i < 15; i++)
         {
             for (int j = 1; j < 15; j++)
             {
-                if (i*j == currentAnswer) arr.Add(string.Format("{0} * {1} = ?", i, j));
+                if (i*j == currentAnswer) questionList.Add(string.Format("{0} * {1} = ?", i, j));
                 // Integer division; the remainder test keeps exact quotients only, e.g. 12 / 4 for
                 // 3.
-                if (i/j == currentAnswer && i%j == 0) arr.Add(string.Format("{0} / {1} = ?", i, j));
-                if (i - j == currentAnswer) arr.Add(string.Format("{0} - {1} = ?", i, j));
-                if (i + j == currentAnswer) arr.Add(string.Format("{0} + {1} = ?", i, j));
+                if (i/j == currentAnswer && i%j == 0) questionList.Add(string.Format("{0} / {1} = ?", i, j));
+                if (i - j == currentAnswer) questionList.Add(string.Format("{0} - {1} = ?", i, j));
+                if (i + j == currentAnswer) questionList.Add(string.Format("{0} + {1} = ?", i, j));
             }    
         }
 
-        QestionText.text = arr[r.Next(0, arr.Count)];
+        QestionText.text = questionList[random.Next(0, questionList.Count)];
     }
 
     #endregion
@@ -89,14 +89,15 @@ public class UIParentControl : MonoBehaviour
     #region UI functions
     private IEnumerator CheckAnswer()
     {
-        yield return new WaitForSeconds(1.5f);
+        yield return new WaitForSeconds(TimeForCheckAnswer);
         if (int.Parse(AnswerText.text) == currentAnswer)
             Destroy();
     }
 
     public void Click()
     {
-        // Each tap restarts the 1.5 s wait, so the check runs only after tapping stops.
+        // Each tap restarts the TimeForCheckAnswer wait, so the check runs only after tapping
+        // stops.
         StopAllCoroutines();
         AnswerText.text = (int.Parse(AnswerText.text) + 1).ToString();
         StartCoroutine(CheckAnswer());
